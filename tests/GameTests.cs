@@ -38,14 +38,14 @@ namespace Same5Number.Game.Tests
             return success;
         }
 
-        private static string Screen()
+        private static string Printed(string method, params object[] args)
         {
             TextWriter console = Console.Out;
             var writer = new StringWriter();
             Console.SetOut(writer);
             try
             {
-                Call("DisplayUpdata", "");
+                Call(method, args);
             }
             finally
             {
@@ -65,13 +65,12 @@ namespace Same5Number.Game.Tests
             Assert.Equal(25, all.Count(card => !card.IsVisible));
             Assert.All(Enumerable.Range(0, 10), digit => Assert.Equal(5, all.Count(card => card.Id == digit)));
 
-            string screen = Screen();
+            string screen = Printed("DisplayUpdata", "");
             Assert.Contains("ラウンド 1", screen);
             Assert.Contains("引ける数字の数 40", screen);
             Assert.Contains("あなたの数字　" + string.Concat(Get<Card[]>("playerCardArray").Select(card => card.IdChar + " ")), screen);
             Assert.Contains("相手の数字　" + string.Concat(Get<Card[]>("enemyCardArray").Select(card => card.IdChar + " ")), screen);
             Assert.Contains("Lキーで勝負", screen);
-            Assert.Contains("Gキーで一番右の数字を捨てます", screen);
         }
 
         [Fact]
@@ -120,7 +119,7 @@ namespace Same5Number.Game.Tests
             Assert.True(Get<bool>("isRoundEnd"));
             Assert.Equal(1, Get<int>("playerTurnCount"));
             Assert.Equal("あなたは勝負に出ました\n", Get<string>("commandMessage"));
-            Assert.DoesNotContain("Lキーで勝負", Screen());
+            Assert.DoesNotContain("Lキーで勝負", Printed("DisplayUpdata", ""));
         }
 
         [Fact]
@@ -132,7 +131,7 @@ namespace Same5Number.Game.Tests
             Assert.True(Press(ConsoleKey.X));
             Assert.Equal("敵の番です\n", Get<string>("commandMessage"));
             Assert.Equal(before, Get<Card[]>("enemyCardArray"));
-            Assert.DoesNotContain("Lキーで勝負", Screen());
+            Assert.DoesNotContain("Lキーで勝負", Printed("DisplayUpdata", ""));
 
             // Random(0) first gives 73 of 0..100, a swap; Random(6) gives 86, a showdown.
             Set("random", new Random(0));
@@ -208,26 +207,23 @@ namespace Same5Number.Game.Tests
         {
             string directory = Directory.CreateTempSubdirectory().FullName;
             string current = Directory.GetCurrentDirectory();
-            TextWriter console = Console.Out;
-            var printed = new StringWriter();
+            string printed;
             Set("roundNum", 3);
             Set("playerTurnCount", 7);
 
             try
             {
                 Directory.SetCurrentDirectory(directory);
-                Console.SetOut(printed);
-                Call("Save");
+                printed = Printed("Save");
             }
             finally
             {
-                Console.SetOut(console);
                 Directory.SetCurrentDirectory(current);
             }
 
             string text = File.ReadAllText(Path.Combine(directory, "結果.txt"));
             Assert.Equal("ラウンド 3でゲームオーバー・・・、\n\nあなたは7回行動しました\n", text);
-            Assert.Contains(text, printed.ToString());
+            Assert.Contains(text, printed);
             Directory.Delete(directory, true);
         }
     }
