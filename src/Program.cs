@@ -352,7 +352,7 @@ namespace Same5Number.Game
             // Half of the pool is hidden, rounded down: 10 digits times 5 copies gives 50 cards,
             // so 25 show "?". The hidden flag stays on the card, so a hidden card dealt to a hand
             // stays hidden until the showdown.
-            int setIsVisionZero = (int)(allCount / 2);
+            int setIsVisionZero = allCount / 2;
 
             for (int i = 0; i < setIsVisionZero; i++)
             {
