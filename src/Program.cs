@@ -329,7 +329,7 @@ namespace Same5Number.Game
 
         static void SetCardList()
         {
-            var visionCardList = new List<Card>();
+            var visibleCardList = new List<Card>();
 
             // Every round the pool is rebuilt with cardLength copies of each digit 0 to 9. The
             // pool size therefore depends on cardLength as well as on the hand size.
@@ -344,23 +344,23 @@ namespace Same5Number.Game
                     };
 
                     cardList.Add(card);
-                    visionCardList.Add(card);
+                    visibleCardList.Add(card);
                 }
             }
 
-            int allCount = visionCardList.Count;
+            int allCount = visibleCardList.Count;
             // Half of the pool is hidden, rounded down: 10 digits times 5 copies gives 50 cards,
             // so 25 show "?". The hidden flag stays on the card, so a hidden card dealt to a hand
             // stays hidden until the showdown.
-            int setIsVisionZero = allCount / 2;
+            int hiddenCount = allCount / 2;
 
-            for (int i = 0; i < setIsVisionZero; i++)
+            for (int i = 0; i < hiddenCount; i++)
             {
                 // Removing each picked card from the working list keeps it from being picked
                 // twice, so exactly half the cards end up hidden.
-                int index = random.Next(0, visionCardList.Count);
-                visionCardList[index].IsVisible = false;
-                visionCardList.RemoveAt(index);
+                int index = random.Next(0, visibleCardList.Count);
+                visibleCardList[index].IsVisible = false;
+                visibleCardList.RemoveAt(index);
             }
         }
 
